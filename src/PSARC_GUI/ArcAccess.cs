@@ -358,7 +358,7 @@ namespace PSARC_GUI
                             string newDir = Path.GetDirectoryName(fileTableEntries[i].name);
                             newDir = rFileName + newDir;
                             Directory.CreateDirectory(newDir);
-                            string pFileName = newDir + string.Format(@"\{0}", Path.GetFileName(fileTableEntries[i].name));
+                            string pFileName = Path.Combine(newDir, Path.GetFileName(fileTableEntries[i].name));
                             ArcAccess.inflateEntry(fileTableEntries[i], input, zLengths, cBlockSize, pFileName);
                         }
 
