@@ -356,9 +356,15 @@ namespace PSARC_GUI
                             NewMessageRecieved(string.Format("{0:D3} {1}", fileTableEntries[i].id, fileTableEntries[i].name));
 
                             string newDir = Path.GetDirectoryName(fileTableEntries[i].name);
-                            newDir = rFileName + newDir;
-                            Directory.CreateDirectory(newDir);
+                            newDir = Path.Combine(rFileName, newDir.TrimStart('/', '\\'));
                             string pFileName = Path.Combine(newDir, Path.GetFileName(fileTableEntries[i].name));
+                            // keep the file inside the output folder
+                            if (!Path.GetFullPath(pFileName).StartsWith(Path.GetFullPath(rFileName) + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                            {
+                                NewMessageRecieved("    Outside " + rFileName + "... skipping.");
+                                continue;
+                            }
+                            Directory.CreateDirectory(newDir);
                             ArcAccess.inflateEntry(fileTableEntries[i], input, zLengths, cBlockSize, pFileName);
                         }
 

@@ -24,6 +24,7 @@ namespace PSARC_GUI
 
                 // step 3
                 fStream.Read(newByteStream, 0, newByteStream.Length);
+                fStream.Close();
 
                 // step 4
                 return new MemoryStream(newByteStream);

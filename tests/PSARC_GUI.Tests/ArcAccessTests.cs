@@ -62,6 +62,19 @@ namespace PSARC_GUI.Tests
         }
 
         [Fact]
+        public void readKeepsEveryFileInsideTheArchivesFolder()
+        {
+            // a name without a leading separator goes into the folder, one that leaves it is skipped
+            Psarc.write("test.psarc", "zlib", ("songs/b.txt", readme, true), ("/../up.txt", readme, true));
+
+            ArcAccess.read("test.psarc", 0, 0);
+
+            Assert.Equal(new[] { "001 songs/b.txt", "002 /../up.txt", "    Outside test... skipping." }, messages);
+            Assert.Equal(readme, File.ReadAllBytes("test/songs/b.txt"));
+            Assert.False(File.Exists("up.txt"));
+        }
+
+        [Fact]
         public void readExtractsOnlyARangeWithinTheArchive()
         {
             // an archive named without folder or extension extracts into name_data
@@ -141,6 +154,8 @@ namespace PSARC_GUI.Tests
             File.WriteAllBytes("in.bin", readme);
             Stream stream = FIO.fileToStream("in.bin");
             Assert.Equal(readme, ((MemoryStream)stream).ToArray());
+            // the file is closed once read, so it can be written again
+            File.WriteAllBytes("in.bin", readme);
 
             FIO.streamToFile(stream, "whole.bin");
             Assert.Equal(readme, File.ReadAllBytes("whole.bin"));
