@@ -44,9 +44,8 @@ namespace PSARC_GUI
         /// <returns>Converted 32bit</returns>
         static public int bigEndianInt32(BinaryReader input)
         {
-            byte[] buffer = new byte[] { input.ReadByte(), input.ReadByte(), input.ReadByte(), input.ReadByte() };
-            byte[] value = buffer;
-            int result = (int)((value[0] << 24) + (value[1] << 16) + (value[2] << 8) + value[3]);
+            byte[] value = new byte[] { input.ReadByte(), input.ReadByte(), input.ReadByte(), input.ReadByte() };
+            int result = (value[0] << 24) + (value[1] << 16) + (value[2] << 8) + value[3];
             return result;
         }
 
@@ -83,9 +82,8 @@ namespace PSARC_GUI
         /// <returns>Converted 32bit uint</returns>
         static public uint bigEndianUInt32(BinaryReader input)
         {
-            byte[] buffer = new byte[] { input.ReadByte(), input.ReadByte(), input.ReadByte(), input.ReadByte() };
-            byte[] value = buffer;
-            uint result = (uint)(((value[0] << 24) + (value[1] << 16) + (value[2] << 8)) + value[3]);
+            byte[] value = new byte[] { input.ReadByte(), input.ReadByte(), input.ReadByte(), input.ReadByte() };
+            uint result = (uint)((value[0] << 24) + (value[1] << 16) + (value[2] << 8) + value[3]);
             return result;
         }
         
@@ -274,7 +272,7 @@ namespace PSARC_GUI
                     do
                     {
                         zBits = zBits * 256;
-                        bytesToRead = (byte)(bytesToRead + 1);
+                        bytesToRead++;
                     }
                     while (zBits < cBlockSize);
 
@@ -416,7 +414,7 @@ namespace PSARC_GUI
                     do
                     {
                         zBits = zBits * 256;
-                        bytesToRead = (byte)(bytesToRead + 1);
+                        bytesToRead++;
                     }
                     while (zBits < cBlockSize);
 
