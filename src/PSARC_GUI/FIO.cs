@@ -16,17 +16,17 @@ namespace PSARC_GUI
         {
             if (File.Exists(filename))
             {
-                // step 1
+                // open the file
                 FileStream fStream = File.OpenRead(filename);
 
-                // step 2
+                // create a buffer of the file's length
                 byte[] newByteStream = new byte[fStream.Length];
 
-                // step 3
+                // read the file into the buffer and close it
                 fStream.Read(newByteStream, 0, newByteStream.Length);
                 fStream.Close();
 
-                // step 4
+                // return the buffer as a stream
                 return new MemoryStream(newByteStream);
             }
             else
