@@ -20,14 +20,14 @@ namespace PSARC_GUI
                 FileStream fStream = File.OpenRead(filename);
 
                 // create a buffer of the file's length
-                byte[] newByteStream = new byte[fStream.Length];
+                byte[] buffer = new byte[fStream.Length];
 
                 // read the file into the buffer and close it
-                fStream.Read(newByteStream, 0, newByteStream.Length);
+                fStream.Read(buffer, 0, buffer.Length);
                 fStream.Close();
 
                 // return the buffer as a stream
-                return new MemoryStream(newByteStream);
+                return new MemoryStream(buffer);
             }
             else
             {
